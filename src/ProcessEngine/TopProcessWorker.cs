@@ -182,9 +182,8 @@ namespace ProcessEngine
             // set, are dropped here.
             Items.RemoveAll(it =>(it.ItemProcessExists == false));
 
-            // Pauses the calling thread one second after each pass; this is not the configured
-            // check interval.
-            Thread.Sleep(1000);
+            // Pauses the calling thread for the configured check interval after each pass.
+            Thread.Sleep(processCheckInterval);
 
         }
 
